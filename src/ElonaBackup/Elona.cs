@@ -170,6 +170,9 @@ namespace ElonaBackup
             {
                 listbox.Items.Add(TelriRa.LocalizedString.LANG("Cannot create backup file. (Already exists)", "同名のファイルが存在するため、バックアップを保存できません。"));
                 listbox.Items.Add(TelriRa.LocalizedString.LANG("File name=[", "ファイル名=[") + target_file + "]");
+                // Ends the pending state too, or the caller would retry and be refused again.
+                bmp.Dispose();
+                bmp = null;
                 return false;
             }
 
@@ -200,6 +203,8 @@ namespace ElonaBackup
             start_info.UseShellExecute            = false;
             start_info.RedirectStandardOutput     = true;
             start_info.RedirectStandardError      = true;
+            // Only this run's output is shown if it fails.
+            output.Clear();
             Process p = new Process() { StartInfo = start_info };
             p.OutputDataReceived += new DataReceivedEventHandler(P_OutputDataReceived);
             p.ErrorDataReceived  += new DataReceivedEventHandler(P_ErrorDataReceived);

@@ -233,7 +233,7 @@ namespace TelriRa
             System.Console.WriteLine("#format,kcsv");
             foreach(string option in listOption)
             {
-                System.Console.WriteLine("#option," + option + "\"" + dicOption[option.ToLower()] + "\"");
+                System.Console.WriteLine("#option," + option + ":\"" + dicOption[option.ToLower()] + "\"");
             }
             System.Console.Write("#column");
             foreach(string column in listColumn)
