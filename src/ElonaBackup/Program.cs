@@ -11,6 +11,9 @@ namespace ElonaBackup
         [System.STAThread]
         static void Main()
         {
+            // Both must come before the first window, the message box below included.
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
             TelriRa.LocalizedString.SetLang();
             using(DisposableObjects disposable_objects = new DisposableObjects())
             {
@@ -23,9 +26,6 @@ namespace ElonaBackup
                 // Meiryo UI shows Japanese well on Windows; where it is missing, the default sans
                 // serif font is taken.
                 disposable_objects.font = new Font("Meiryo UI", 9F);
-
-                Application.EnableVisualStyles();
-                Application.SetCompatibleTextRenderingDefault(false);
                 using(MainForm main_form = new MainForm())
                 {
                     main_form.SetFont(disposable_objects.font);
