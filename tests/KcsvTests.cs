@@ -30,6 +30,8 @@ namespace ElonaBackup.Tests
             Assert.Equal("a:b", csv.GetOption("title"));
 
             csv.SetData(1, "Home", "north");
+            // The new column reaches past the end of the shorter first row.
+            Assert.Equal("", csv.GetData(0, "home"));
             csv.SetOption("Title", "c");
             csv.Save(path);
 

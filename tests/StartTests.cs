@@ -55,5 +55,33 @@ namespace ElonaBackup.Tests
             first.Dispose();
             Assert.False(IsAlreadyRunningOnAnotherThread(name));
         }
+
+        // A finalizer runs on its own thread, which does not own the mutex; under Mono an
+        // exception there ends the process.
+        [Fact]
+        public void FinalizersLeaveTheMutexToItsOwnerThread()
+        {
+            TelriRa.MutexManager first = new TelriRa.MutexManager("ElonaBackup.Tests." + System.Guid.NewGuid());
+            DisposableObjects disposable_objects = new DisposableObjects() { mutex_manager = first };
+            Assert.False(first.IsAlreadyRunning());
+            System.Exception thrown = null;
+            System.Threading.Thread thread = new System.Threading.Thread(() =>
+            {
+                try
+                {
+                    foreach(object finalized in new object[] { disposable_objects, first })
+                    {
+                        finalized.GetType().GetMethod("Finalize", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(finalized, null);
+                    }
+                }
+                catch(System.Reflection.TargetInvocationException e)
+                {
+                    thrown = e.InnerException;
+                }
+            });
+            thread.Start();
+            thread.Join();
+            Assert.Null(thrown);
+        }
     }
 }

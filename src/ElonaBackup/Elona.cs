@@ -30,6 +30,7 @@ namespace ElonaBackup
         private System.IO.FileSystemWatcher   fsw;
         System.Text.StringBuilder             output = new System.Text.StringBuilder();
         private System.Drawing.Bitmap         bmp;
+        private readonly object               bmp_lock = new object(); // bmp is replaced on the watcher's thread and saved on the UI thread
 
         public static System.Collections.Generic.List<System.IntPtr> FindElonaWindows()
         {
@@ -105,14 +106,17 @@ namespace ElonaBackup
                 nextgate = DateTime.Now.AddSeconds(5.0);
                 // The folder holding the changed header.txt is the character folder to back up.
                 save_character_dir = Path.GetDirectoryName(e.FullPath);
-                if(bmp != null)
+                lock(bmp_lock)
                 {
-                    bmp.Dispose();
+                    if(bmp != null)
+                    {
+                        bmp.Dispose();
+                    }
+                    backup_datetime = DateTime.Now;
+                    // Captures the window right after the save so the screenshot shows the moment
+                    // the game was saved.
+                    bmp = Func.CaptureClient(hWnd, 1);
                 }
-                backup_datetime = DateTime.Now;
-                // Captures the window right after the save so the screenshot shows the moment the
-                // game was saved.
-                bmp = Func.CaptureClient(hWnd, 1);
             }
         }
 
@@ -132,11 +136,14 @@ namespace ElonaBackup
             EncoderParameters enc_params = new EncoderParameters(1);
             enc_params.Param[0] = param;
             
-            bmp.Save(path, enc, enc_params);
-            // Writing the screenshot ends the pending state, so a backup is not repeated for the
-            // same save.
-            bmp.Dispose();
-            bmp = null;
+            lock(bmp_lock)
+            {
+                bmp.Save(path, enc, enc_params);
+                // Writing the screenshot ends the pending state, so a backup is not repeated for
+                // the same save.
+                bmp.Dispose();
+                bmp = null;
+            }
         }
 
         public bool DoBackup(ListBox listbox)
@@ -171,8 +178,11 @@ namespace ElonaBackup
                 listbox.Items.Add(TelriRa.LocalizedString.LANG("Cannot create backup file. (Already exists)", "同名のファイルが存在するため、バックアップを保存できません。"));
                 listbox.Items.Add(TelriRa.LocalizedString.LANG("File name=[", "ファイル名=[") + target_file + "]");
                 // Ends the pending state too, or the caller would retry and be refused again.
-                bmp.Dispose();
-                bmp = null;
+                lock(bmp_lock)
+                {
+                    bmp.Dispose();
+                    bmp = null;
+                }
                 return false;
             }
 
@@ -232,14 +242,21 @@ namespace ElonaBackup
             return true;
         }
 
+        // stdout and stderr are read on two pool threads, which may append at the same time.
         private void P_OutputDataReceived(object sender, DataReceivedEventArgs e)
         {
-            output.AppendLine(e.Data);
+            lock(output)
+            {
+                output.AppendLine(e.Data);
+            }
         }
 
         private void P_ErrorDataReceived(object sender, DataReceivedEventArgs e)
         {
-            output.AppendLine(e.Data);
+            lock(output)
+            {
+                output.AppendLine(e.Data);
+            }
         }
     }
 }

@@ -22,7 +22,9 @@ namespace ElonaBackup
         {
             if(!disposedValue)
             {
-                if(mutex_manager != null)
+                // From the finalizer's thread the mutex could not be released; the manager's own
+                // finalizer closes it.
+                if(disposing && mutex_manager != null)
                 {
                     mutex_manager.Dispose();
                     mutex_manager = null;

@@ -262,12 +262,12 @@ namespace TelriRa
         }
 
         /// <summary>
-        /// Returns "" for a row past the end or an unknown column name; a negative row is not
-        /// guarded against.
+        /// Returns "" for a row past the end, an unknown column name or a column past the end of
+        /// that row (SetData grows only the row it sets); a negative row is not guarded against.
         /// </summary>
         public string GetData(int row, string column)
         {
-            if(row < data.Count && dicColumn.ContainsKey(column.ToLower()))
+            if(row < data.Count && dicColumn.ContainsKey(column.ToLower()) && dicColumn[column.ToLower()] < data[row].Count)
             {
                 return GetData(row, dicColumn[column.ToLower()]);
             }
@@ -456,8 +456,8 @@ namespace TelriRa
             if(!disposedValue)
             {
                 // ReleaseMutex throws unless this thread owns the mutex, so it is only called when
-                // ownership was acquired.
-                if(hasHandle)
+                // ownership was acquired, and never from the finalizer's thread.
+                if(disposing && hasHandle)
                 {
                     mutex.ReleaseMutex();
                 }
