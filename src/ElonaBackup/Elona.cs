@@ -38,7 +38,6 @@ namespace ElonaBackup
             System.Collections.Generic.List<System.IntPtr> elona_window_handles = new System.Collections.Generic.List<System.IntPtr>();
             StringBuilder str = new StringBuilder(256);
 
-            window_handle = System.IntPtr.Zero;
             // Walks top-level windows of class "hspwnd0" one after another, passing the previous
             // handle to continue the search.
             while((window_handle = NativeMethods.FindWindowExW(System.IntPtr.Zero, window_handle, "hspwnd0", null)) != System.IntPtr.Zero)
